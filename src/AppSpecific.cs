@@ -261,7 +261,9 @@ namespace MidaVia
                     baseClass = Code.Application;
                     break;
 
+                case Code.SEP:
                 case Code.Device:
+                case Code.AxpController:
                 case Code.CellController:
                     baseClass = Code.Device;
                     break;

@@ -90,26 +90,22 @@ namespace MidaVia
         public const ushort Not14 = unchecked((ushort)~Bit14);
         [CLSCompliant(false)]
         public const ushort Not15 = unchecked((ushort)~Bit15);
-        /// <summary>
-        /// These constants keep only bits 0 through 23 apart from the named bit, unlike Not24 to
-        /// Not31, which leave every other bit set.
-        /// </summary>
         [CLSCompliant(false)]
-        public const uint Not16 = 0x00FEFFFF;
+        public const uint Not16 = ~Bit16;
         [CLSCompliant(false)]
-        public const uint Not17 = 0x00FDFFFF;
+        public const uint Not17 = ~Bit17;
         [CLSCompliant(false)]
-        public const uint Not18 = 0x00FBFFFF;
+        public const uint Not18 = ~Bit18;
         [CLSCompliant(false)]
-        public const uint Not19 = 0x00F7FFFF;
+        public const uint Not19 = ~Bit19;
         [CLSCompliant(false)]
-        public const uint Not20 = 0x00EFFFFF;
+        public const uint Not20 = ~Bit20;
         [CLSCompliant(false)]
-        public const uint Not21 = 0x00DFFFFF;
+        public const uint Not21 = ~Bit21;
         [CLSCompliant(false)]
-        public const uint Not22 = 0x00BFFFFF;
+        public const uint Not22 = ~Bit22;
         [CLSCompliant(false)]
-        public const uint Not23 = 0x007FFFFF;
+        public const uint Not23 = ~Bit23;
         [CLSCompliant(false)]
         public const uint Not24 = ~Bit24;
         [CLSCompliant(false)]
@@ -726,10 +722,9 @@ namespace MidaVia
             // platform's BitConverter order, which is little-endian on common hardware.
             length = length <= maxBytes ? length : maxBytes;
             byte[] buff = new byte[maxBytes];
-            // The same index is used for the destination and the source, so startIndex plus length
-            // must not exceed the four-byte buffer. Bytes not copied stay zero.
-            for (index = startIndex; index < startIndex + length; index++)
-                buff[index] = byteArray[index];
+            // The bytes from startIndex go to the start of the buffer. Bytes not copied stay zero.
+            for (index = 0; index < length; index++)
+                buff[index] = byteArray[startIndex + index];
             for (; index < maxBytes; index++)
                 buff[index] = 0;
             return BitConverter.ToUInt32(buff, 0);
@@ -745,8 +740,8 @@ namespace MidaVia
             // time, with the unread tail zero-filled.
             length = length <= maxBytes ? length : maxBytes;
             byte[] buff = new byte[maxBytes];
-            for (index = startIndex; index < startIndex + length; index++)
-                buff[index] = byteArray[index];
+            for (index = 0; index < length; index++)
+                buff[index] = byteArray[startIndex + index];
             for (; index < maxBytes; index++)
                 buff[index] = 0;
             return BitConverter.ToUInt64(buff, 0);
@@ -757,10 +752,9 @@ namespace MidaVia
             byte* byteArray, int startIndex, int length)
         {
             StringBuilder s = new StringBuilder();
-            // The stop test reads only the byte at the pointer, not the current index.
-            // StringBuilder.Append(byte) appends the number's decimal digits, not a character.
-            for (int index = startIndex; (index < startIndex + length) && (*byteArray != 0); index++)
-                s.Append(byteArray[index]);
+            // Copying stops at the first zero byte or after length bytes, as in ByteArrayToString.
+            for (int index = startIndex; (index < startIndex + length) && (byteArray[index] != 0); index++)
+                s.Append(Convert.ToChar(byteArray[index]));
             return s.ToString();
         }
 

@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using Microsoft.Office.Interop.Excel;
 using Application = Microsoft.Office.Interop.Excel.Application;
+using Range = Microsoft.Office.Interop.Excel.Range;
 
 namespace MidaVia
 {
@@ -554,9 +555,10 @@ namespace MidaVia
                 var equipmentIP = string.Empty;
 
                 // Excel is started through COM by class id and cast to the interop Application
-                // type.
+                // type. Where there is no COM the class id gives no type, and the Application
+                // type that the build references is created instead.
                 excelApplication = (Application)Activator.CreateInstance(
-                       System.Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+                       System.Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")) ?? typeof(Application));
 
                 if (excelApplication != null)
                 {

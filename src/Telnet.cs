@@ -138,13 +138,13 @@ namespace MidaVia
             _session = new StringBuilder();
             _session.AppendLine(string.Format("--------- Start of MidaVia.NPx.Telnet TEST Session on IP: {0}", switchIpAddress));
             _session.AppendLine(" ");
-            // Initialize records failures in the transcript rather than throwing, but if the
+            // Initialize records failures in the transcript rather than throwing. If the
             // Connection constructor throws, _telnetSession keeps its earlier value, which may be
-            // null or a disposed socket.
+            // null or a disposed socket; both read as offline below.
             Initialize(switchIpAddress, username, password, timeout);
 
             string app;
-            if (this._telnetSession.Online == true)
+            if (this._telnetSession?.Online == true)
             {
                 // Send command, parse response
                 _telnetSession.Write("SHOW PORT ALL");
@@ -232,7 +232,7 @@ namespace MidaVia
                 _session.AppendLine(" ");
                 Initialize(switchIpAddress, username, password, timeout);
 
-                if (_telnetSession.Online == true)
+                if (_telnetSession?.Online == true)
                 {
                     response = new StringBuilder();
                     _telnetSession.Write("SHOW ARP SWITCH");
@@ -390,10 +390,10 @@ namespace MidaVia
             {
                 case "Run":
                     {
-                        // The report lines were written with AppendLine, which uses "\r\n" on .NET
-                        // Framework; splitting on that separator and removing empty entries drops
-                        // the trailing blank line.
-                        List<string> linesList = new List<string>(macReport.ToString().Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries));
+                        // The report lines were written with AppendLine, which uses
+                        // Environment.NewLine; splitting on that separator and removing empty
+                        // entries drops the trailing blank line.
+                        List<string> linesList = new List<string>(macReport.ToString().Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
                         // This is an ordinal-style string sort, so "Port:NN" lines come before
                         // "Switch:" lines, and the two-digit port padding keeps ports in numeric
                         // order.

@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+
+namespace MidaVia
+{
+    /// <summary>
+    /// Facts about this assembly, and the common way its classes report exceptions.
+    /// </summary>
+    public static class App
+    {
+        #region Properties
+
+        public static string ClassName
+        {
+            get { return "App"; }
+        }
+
+        public static string FullClassName
+        {
+            get { return "MidaVia.App"; }
+        }
+
+        /// <summary>
+        /// The short name: the assembly name after its first dot, "NPx" for MidaVia.NPx.
+        /// </summary>
+        public static string Name
+        {
+            get
+            {
+                string assemblyName = Assembly.GetExecutingAssembly().GetName().Name;
+
+                return assemblyName.Substring(assemblyName.IndexOf('.') + 1);
+            }
+        }
+
+        public static string AssemblyVersion
+        {
+            get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); }
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// True while the handle is open.
+        /// </summary>
+        public static bool HasValidHandle(WaitHandle waitHandle)
+        {
+            return waitHandle != null && !waitHandle.SafeWaitHandle.IsClosed && !waitHandle.SafeWaitHandle.IsInvalid;
+        }
+
+        public static void Exception(string source, Exception e)
+        {
+            Trace.TraceError("{0}: {1}", source, e);
+        }
+
+        #endregion
+    }
+}
