@@ -10,20 +10,7 @@ namespace MidaVia
     public static class ASCII
     {
         private static readonly char[] WhiteSpace = { ' ', '\t', '\r', '\n' };
-
-        #region Properties
-
-        public static string ClassName
-        {
-            get { return "ASCII"; }
-        }
-
-        public static string FullClassName
-        {
-            get { return "MidaVia.ASCII"; }
-        }
-
-        #endregion
+        private static readonly char[] LineEnds = { '\r', '\n' };
 
         #region Methods
 
@@ -111,7 +98,7 @@ namespace MidaVia
         /// </summary>
         public static string ExtractFieldContaining(char wanted, char separator, string text, int startIndex)
         {
-            int endOfLine = text.IndexOfAny(new[] { '\r', '\n' }, startIndex);
+            int endOfLine = text.IndexOfAny(LineEnds, startIndex);
 
             var line = endOfLine < 0 ? text.Substring(startIndex) : text.Substring(startIndex, endOfLine - startIndex);
 

@@ -12,16 +12,6 @@ namespace MidaVia
     {
         #region Properties
 
-        public static string ClassName
-        {
-            get { return "App"; }
-        }
-
-        public static string FullClassName
-        {
-            get { return "MidaVia.App"; }
-        }
-
         /// <summary>
         /// The short name: the assembly name after its first dot, "NPx" for MidaVia.NPx.
         /// </summary>
