@@ -256,12 +256,12 @@ namespace MidaVia
                     break;
 
                 case Code.Application:
+                case Code.SEP:
                 case Code.Operator:
                 case Code.Product:
                     baseClass = Code.Application;
                     break;
 
-                case Code.SEP:
                 case Code.Device:
                 case Code.AxpController:
                 case Code.CellController:
@@ -290,13 +290,13 @@ namespace MidaVia
             {
                 case Code.Undefined:
                 case Code.Application:
+                case Code.SEP:
                 case Code.Operator:
                 case Code.Product:
                 default:
                     folder = "General";
                     break;
 
-                case Code.SEP:
                 case Code.Device:
                 case Code.AxpController:
                 case Code.CellController:

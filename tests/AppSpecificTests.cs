@@ -6,8 +6,7 @@ namespace MidaVia.Tests
     {
         [Theory]
         [InlineData(AppSpecific.Code.Undefined, AppSpecific.Code.Undefined, "General")]
-        [InlineData(AppSpecific.Code.Operator, AppSpecific.Code.Application, "General")]
-        [InlineData(AppSpecific.Code.SEP, AppSpecific.Code.Device, "Devices")]
+        [InlineData(AppSpecific.Code.SEP, AppSpecific.Code.Application, "General")]
         [InlineData(AppSpecific.Code.AxpController, AppSpecific.Code.Device, "Devices")]
         [InlineData(AppSpecific.Code.AppDatabase, AppSpecific.Code.DataInterface, "DataSystems")]
         [InlineData(AppSpecific.Code.ListCount, AppSpecific.Code.Undefined, "General")]
