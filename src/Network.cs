@@ -32,8 +32,8 @@ namespace MidaVia
         private const int MaximumRowsToScan = 1000;
         private const int MaximumColumnsToScan = 8;
         /// <summary>
-        /// This cap is checked only before each worksheet starts, not for each row written inside a
-        /// sheet.
+        /// This cap is checked before each worksheet starts and before each cell is read, so rows
+        /// past it are left out and the rows that fit are kept.
         /// </summary>
         private const int MaximumDcdlDevices = 4096;
 
@@ -197,7 +197,7 @@ namespace MidaVia
         {
             var pingResult = "Connected";
 
-            var ping = new Ping();
+            using var ping = new Ping();
 
             var pingOptions = new PingOptions();
             var pingBuffer = Encoding.ASCII.GetBytes(PingData);
@@ -478,11 +478,13 @@ namespace MidaVia
 
             try
             {
-                if (ASCII.Find(ipAddress, _ipList, 0, false, out var foundIndex))
+                // The IP is matched as a whole field, with the spaces around it, so a listed IP that
+                // only starts with it does not match.
+                if (ASCII.Find(" " + ipAddress + " ", _ipList, 0, false, out var foundIndex))
                 {
                     ASCII.Find("\r", _ipList, foundIndex, false, out var foundEndOfLine);
 
-                    var ipEntry = ASCII.Substring(_ipList, foundIndex - 18, foundEndOfLine - (foundIndex - 18));
+                    var ipEntry = ASCII.Substring(_ipList, foundIndex - 17, foundEndOfLine - (foundIndex - 17));
 
                     macAddress = ASCII.GetSpaceItem(ipEntry, 1, false);
                 }
@@ -635,7 +637,7 @@ namespace MidaVia
                                 // read. Data beyond that is ignored.
                                 for (var row = 1; row <= MaximumRowsToScan && row <= rowCount; ++row)
                                 {
-                                    for (var col = 1; col <= MaximumColumnsToScan && col <= colCount; col++)
+                                    for (var col = 1; col <= MaximumColumnsToScan && col <= colCount && dcdlIndex < MaximumDcdlDevices; col++)
                                     {
                                         // This is checked for every cell so Abort takes effect
                                         // quickly. Returning here leaves Items and FileStatus as

@@ -83,6 +83,42 @@ namespace MidaVia.Tests
         }
 
         [Fact]
+        public void ReadKeepsTheRowsThatFitWhenTheSheetsHoldMore()
+        {
+            // Five sheets of 999 ports each: more rows than the table holds.
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+
+            using (var workbook = new XLWorkbook())
+            {
+                for (var sheet = 1; sheet <= 5; sheet++)
+                {
+                    var cells = workbook.AddWorksheet("Cell " + sheet);
+                    cells.Cell(1, 1).Value = "Switch";
+                    cells.Cell(1, 2).Value = "Port";
+                    cells.Cell(1, 3).Value = "Hostname";
+                    cells.Cell(1, 4).Value = "IP";
+
+                    for (var row = 2; row <= 1000; row++)
+                    {
+                        cells.Cell(row, 2).Value = "Port " + row;
+                        cells.Cell(row, 3).Value = "IO-" + row;
+                        cells.Cell(row, 4).Value = "10.1." + sheet + "." + row;
+                    }
+                }
+
+                workbook.SaveAs(path);
+            }
+
+            var network = new Network();
+            network.Read(path);
+            WaitFor(() => network.BackgroundStatus.Contains("thread"));
+
+            Assert.Equal("Completed", network.FileStatus);
+            Assert.Equal(4096, network.Items);
+            Assert.Equal("Port 95", network.Switch(4095));
+        }
+
+        [Fact]
         public void ReadOfMissingFileFails()
         {
             var network = new Network();
@@ -128,6 +164,8 @@ namespace MidaVia.Tests
             Assert.Equal("???.??.??.???", network.TranslateMacAddress("00:0e:8c:a1:f6:03"));
             Assert.Equal("00:10:5a:ca:66:da", network.TranslateIpAddress("10.1.10.21"));
             Assert.Equal("??:??:??:??:??:??", network.TranslateIpAddress("10.9.9.9"));
+            // 10.1.10.2 is not listed, though 10.1.10.21 starts with it.
+            Assert.Equal("??:??:??:??:??:??", network.TranslateIpAddress("10.1.10.2"));
             Assert.Equal(" Siemens  #10614274   Siemens AG", network.DecodeIpAddress("10.1.10.31"));
             Assert.Equal("  <????>  #00000000   <Unknown Manufacturer>", network.DecodeIpAddress("10.9.9.9"));
         }
