@@ -19,7 +19,7 @@ namespace MidaVia
         private const string PasswordPrompt = "Password:";
         /// <summary>
         /// Every command loop reads until this exact prompt text appears, so a switch with a
-        /// different prompt keeps the loop paging forever.
+        /// different prompt keeps the loop paging for as long as it answers each page request.
         /// </summary>
         private const string CommandPrompt = "(Hirschmann OCTOPUS) >";
         #endregion
@@ -150,10 +150,14 @@ namespace MidaVia
                 _telnetSession.Write("SHOW PORT ALL");
                 // A reply that spans several pages is read page by page; each space sent asks the
                 // switch for the next page, until the command prompt shows up in the text gathered
-                // so far.
+                // so far, or until a read brings nothing, when the switch has stopped sending.
                 while (true)
                 {
-                    response.Append(ASCII.MakePrintable(_telnetSession.Read()));
+                    string text = _telnetSession.Read();
+                    if (string.IsNullOrEmpty(text))
+                        break;
+
+                    response.Append(ASCII.MakePrintable(text));
                     if (ASCII.Find(Telnet.CommandPrompt, response.ToString()) == true)
                         break;
 
@@ -181,6 +185,7 @@ namespace MidaVia
                     username, "********", timeout));
                 _session.AppendLine(" ");
                 _session.AppendLine(string.Format("--------- End of MidaVia.NPx.Telnet TEST Session on IP: {0}", switchIpAddress));
+                _telnetSession?.Dispose();
 
                 app = "MidaVia.NPx.Telnet connection failed.";
             }
@@ -238,7 +243,11 @@ namespace MidaVia
                     _telnetSession.Write("SHOW ARP SWITCH");
                     while (true)
                     {
-                        response.Append(ASCII.MakePrintable(_telnetSession.Read()));
+                        string text = _telnetSession.Read();
+                        if (string.IsNullOrEmpty(text))
+                            break;
+
+                        response.Append(ASCII.MakePrintable(text));
                         if (ASCII.Find(Telnet.CommandPrompt, response.ToString()) == true)
                             break;
 
@@ -257,7 +266,11 @@ namespace MidaVia
                         _telnetSession.Write("SHOW MAC-ADDR-TABLE ALL");
                         while (true)
                         {
-                            response.Append(ASCII.MakePrintable(_telnetSession.Read()));
+                            string text = _telnetSession.Read();
+                            if (string.IsNullOrEmpty(text))
+                                break;
+
+                            response.Append(ASCII.MakePrintable(text));
                             if (ASCII.Find(Telnet.CommandPrompt, response.ToString()) == true)
                                 break;
 
@@ -376,13 +389,15 @@ namespace MidaVia
                         username, "********", timeout));
                     _session.AppendLine(" ");
                     _session.AppendLine(string.Format("--------- End of MidaVia.NPx.Telnet GET-MAC-ADDR Session on IP: {0}", switchIpAddress));
+                    _telnetSession?.Dispose();
                 }
 
             }
             catch (Exception ex)
             {
                 // The original exception is wrapped as text, so callers get only its string form
-                // and not a typed inner exception.
+                // and not a typed inner exception. The connection is closed first.
+                _telnetSession?.Dispose();
                 throw new Exception(string.Format("Telnet.GetMacAddressTable(): Exception={0}\r\n", ex));
             }
 
@@ -734,8 +749,9 @@ namespace MidaVia
             {
                 if (_tcpSocket.Connected)
                 {
-                    // Prepare command
-                    var stream = System.Text.Encoding.ASCII.GetBytes(bytes.Replace("\0xFF", "\0xFF\0xFF"));
+                    // Prepare command: byte 255 (IAC) is doubled to send it as data, and Latin-1 keeps
+                    // it one byte
+                    var stream = System.Text.Encoding.Latin1.GetBytes(bytes.Replace("\u00FF", "\u00FF\u00FF"));
                     _tcpSocket.GetStream().Write(stream, 0, stream.Length);
                 }
             }
@@ -761,7 +777,7 @@ namespace MidaVia
                             {
                                 case Verbs.IAC:
                                     // literal IAC = 255 escaped
-                                    response.Append(inputverb);
+                                    response.Append((char)inputverb);
                                     break;
                                 case Verbs.DO:
                                 case Verbs.DONT:

@@ -1,7 +1,10 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace MidaVia.Tests
@@ -58,6 +61,34 @@ namespace MidaVia.Tests
         {
             Assert.Equal("MidaVia.NPx.Telnet connection failed.", new Telnet().TestConnection(Address, "admin", "wrong", 500, "Run"));
             Assert.Equal("MidaVia.NPx.Telnet connection failed.", new Telnet().TestConnection("127.0.0.2", "admin", "private", 500, "Run"));
+        }
+
+        [Fact]
+        public void TestConnectionEndsWhenTheSwitchFallsSilent()
+        {
+            // A switch on 127.0.0.4 that logs anyone in, then sends part of a page and nothing more
+            // until the next line comes.
+            var listener = new TcpListener(IPAddress.Parse("127.0.0.4"), 23);
+            listener.Start();
+            new Thread(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    foreach (var text in new[] { "User:", "Password:", "\r\n(Hirschmann OCTOPUS) >", "\r\n1/1        Enabled\r\n--More-- or (q)uit" })
+                    {
+                        stream.Write(Encoding.ASCII.GetBytes(text));
+                        for (var input = 0; input != '\n' && input != -1;)
+                            input = stream.ReadByte();
+                    }
+                }
+            }) { IsBackground = true }.Start();
+
+            var test = Task.Run(() => new Telnet().TestConnection("127.0.0.4", "admin", "private", 500, "Debug"));
+
+            Assert.True(test.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Contains("1/1        Enabled", test.Result);
+            listener.Stop();
         }
 
         [Fact]
