@@ -963,8 +963,9 @@ namespace MidaVia
             string x = input.Substring(0, input.Length / 2);
             string y = input.Substring(input.Length / 2);
             // String.GetHashCode is not guaranteed to stay the same between processes or runtimes,
-            // so this value should not be persisted. The int OR is sign-extended into the long.
-            long skew = x.GetHashCode() | y.GetHashCode();
+            // so this value should not be persisted. The first half's hash fills the high 32 bits
+            // and the second half's the low 32 bits.
+            long skew = ((long)x.GetHashCode() << 32) | (uint)y.GetHashCode();
             return skew;
         }
 
