@@ -64,7 +64,7 @@ namespace MidaVia.Tests
         }
 
         [Fact]
-        public void TestConnectionEndsWhenTheSwitchFallsSilent()
+        public async Task TestConnectionEndsWhenTheSwitchFallsSilent()
         {
             // A switch on 127.0.0.4 that logs anyone in, then sends part of a page and nothing more
             // until the next line comes.
@@ -86,8 +86,8 @@ namespace MidaVia.Tests
 
             var test = Task.Run(() => new Telnet().TestConnection("127.0.0.4", "admin", "private", 500, "Debug"));
 
-            Assert.True(test.Wait(TimeSpan.FromSeconds(10)));
-            Assert.Contains("1/1        Enabled", test.Result);
+            Assert.Same(test, await Task.WhenAny(test, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.Contains("1/1        Enabled", await test);
             listener.Stop();
         }
 
