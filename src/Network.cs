@@ -282,8 +282,6 @@ namespace MidaVia
                     break;
             }
 
-            ping?.Dispose();
-
             return pingResult;
         }
 
