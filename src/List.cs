@@ -40,8 +40,6 @@ namespace MidaVia
         {
             bool valueFound = false;
 
-            int sourceListLength = sourceList.Length;
-            int destinationListLength = destinationList.Length;
             int swapCount = sourceList.GetLength(0);
 
             int index;
@@ -81,8 +79,6 @@ namespace MidaVia
         {
             bool valueFound = false;
 
-            int sourceListLength = sourceList.Length;
-            int destinationListLength = destinationList.Length;
             int swapCount = sourceList.GetLength(0);
 
             int index;
@@ -122,8 +118,6 @@ namespace MidaVia
         {
             bool valueFound = false;
 
-            int sourceListLength = sourceList.Length;
-            int destinationListLength = destinationList.Length;
             int swapCount = sourceList.GetLength(0);
 
             int index;
@@ -160,8 +154,6 @@ namespace MidaVia
         {
             bool valueFound = false;
 
-            int sourceListLength = sourceList.Length;
-            int destinationListLength = destinationList.Length;
             int swapCount = sourceList.GetLength(0);
 
             int index;
