@@ -124,9 +124,7 @@ namespace MidaVia
                 // Built again on every read from the user's Personal (Documents) folder and
                 // App.Name, and it ends in a backslash. The other folder properties append their
                 // subfolder name right after it, e.g. AppFileFolder + "Configuration\".
-                string appFileFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\MidaVia " + App.Name + @"\";
-
-                return appFileFolder;
+                return Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\MidaVia " + App.Name + @"\";
             }
         }
 
@@ -134,9 +132,7 @@ namespace MidaVia
         {
             get
             {
-                string cfgFileFolder = AppFileFolder + @"Configuration\";
-
-                return cfgFileFolder;
+                return AppFileFolder + @"Configuration\";
             }
         }
 
@@ -144,9 +140,7 @@ namespace MidaVia
         {
             get
             {
-                string bckFileFolder = AppFileFolder + @"Backups\";
-
-                return bckFileFolder;
+                return AppFileFolder + @"Backups\";
             }
         }
 
@@ -154,9 +148,7 @@ namespace MidaVia
         {
             get
             {
-                string logFileFolder = AppFileFolder + @"Events\";
-
-                return logFileFolder;
+                return AppFileFolder + @"Events\";
             }
         }
 
@@ -164,9 +156,7 @@ namespace MidaVia
         {
             get
             {
-                string logEventType = "App.Information";
-
-                return logEventType;
+                return "App.Information";
             }
         }
 
@@ -174,9 +164,7 @@ namespace MidaVia
         {
             get
             {
-                string csvFileFolder = AppFileFolder + @"Recordings\";
-
-                return csvFileFolder;
+                return AppFileFolder + @"Recordings\";
             }
         }
 
@@ -184,9 +172,7 @@ namespace MidaVia
         {
             get
             {
-                string csvDataType = "App.DataRecorder";
-
-                return csvDataType;
+                return "App.DataRecorder";
             }
         }
 
@@ -194,9 +180,7 @@ namespace MidaVia
         {
             get
             {
-                string pngFileFolder = AppFileFolder + @"Pictures\";
-
-                return pngFileFolder;
+                return AppFileFolder + @"Pictures\";
             }
         }
 
@@ -204,9 +188,7 @@ namespace MidaVia
         {
             get
             {
-                string sdfFileFolder = AppFileFolder + @"Database\";
-
-                return sdfFileFolder;
+                return AppFileFolder + @"Database\";
             }
         }
 
@@ -214,9 +196,7 @@ namespace MidaVia
         {
             get
             {
-                string soundFileFolder = AppFileFolder + @"Sounds\";
-
-                return soundFileFolder;
+                return AppFileFolder + @"Sounds\";
             }
         }
 
@@ -224,9 +204,7 @@ namespace MidaVia
         {
             get
             {
-                string outputFileFolder = AppFileFolder + @"Output\";
-
-                return outputFileFolder;
+                return AppFileFolder + @"Output\";
             }
         }
 
@@ -317,16 +295,12 @@ namespace MidaVia
         /// </summary>
         public static string CodeDot()
         {
-            string codeDot = BuildSpecificPermissions.CodeDot();
-
-            return codeDot;
+            return BuildSpecificPermissions.CodeDot();
         }
 
         public static string CodeCircle()
         {
-            string codeCircle = BuildSpecificPermissions.CodeCycle();
-
-            return codeCircle;
+            return BuildSpecificPermissions.CodeCycle();
         }
 
         /// <summary>
