@@ -141,13 +141,13 @@ namespace MidaVia
         [CLSCompliant(false)]
         public const ushort Byte01 = (ushort)(Nybble02 + Nybble03);
         [CLSCompliant(false)]
-        public const uint Byte02 = (uint)(Nybble04 + Nybble05);
+        public const uint Byte02 = Nybble04 + Nybble05;
         /// <summary>
         /// Byte02 is 0x00FF0000, so this gives 0xFF000000. Word01 is 0xFFFF0000 and Longword00 is
         /// 0xFFFFFFFF.
         /// </summary>
         [CLSCompliant(false)]
-        public const uint Byte03 = (uint)(Byte02 << 8);
+        public const uint Byte03 = Byte02 << 8;
 
         [CLSCompliant(false)]
         public const ushort Word00 = (ushort)(Byte00 + Byte01);
@@ -155,7 +155,7 @@ namespace MidaVia
         public const uint Word01 = Byte02 + Byte03;
 
         [CLSCompliant(false)]
-        public const uint Longword00 = (uint)(Word00 + Word01);
+        public const uint Longword00 = Word00 + Word01;
 
         /// <summary>
         /// Entry n holds 2^n for n from 0 to 63. The last entry needs unchecked because 2^63
@@ -254,7 +254,7 @@ namespace MidaVia
         public static void Mask(int bitNumber, out uint resultMask)
         {
             if ((bitNumber >= 0x00) && (bitNumber <= 0x1F))
-                resultMask = (uint)((uint)1 << bitNumber);
+                resultMask = 1u << bitNumber;
             else
                 resultMask = 0;
         }
@@ -275,15 +275,14 @@ namespace MidaVia
                 // bitNumber minus 32 and then multiply by 2^32 to move it into the high word.
                 // Example: bit 40 is 1 << 8 = 0x100, which becomes 0x100_0000_0000.
                 if (bitNumber <= 0x1F)
-                    // gotta double whammy it to get a non-sign extended result
-                    resultMask = (ulong)((ulong)(1 << bitNumber));
+                    resultMask = (ulong)(1 << bitNumber);
                 else
-                    resultMask = (ulong)((ulong)(1 << (bitNumber - 32))) * 0x00000001_00000000;
+                    resultMask = (ulong)(1 << (bitNumber - 32)) * 0x00000001_00000000;
                 // For bit 31, 1 << 31 is the negative int 0x80000000, and widening that to ulong
                 // would sign-extend it. This line overrides the result with the plain single-bit
                 // value.
                 if (bitNumber == 31)
-                    resultMask = 0x00000000_80000000;
+                    resultMask = Bit31;
             }
             else
                 resultMask = 0;
@@ -292,18 +291,18 @@ namespace MidaVia
         [CLSCompliant(false)]
         public static int BitCount(uint subjectMask)
         {
-            int first = 0;
-            uint test = (uint)1;
+            int count = 0;
+            uint test = 1;
             // All 32 positions are visited one by one, so the cost is fixed whatever the input.
             // Example: 0x0000_00F3 yields 6.
             for (int loop = 0; loop < 32; loop++)
             {
                 if (TestMask(test, subjectMask))
-                    first++;
+                    count++;
                 test <<= 1;
             }
 
-            return first;
+            return count;
         }
 
         /// <summary>
@@ -323,7 +322,7 @@ namespace MidaVia
             {
                 for (int loop = 0; loop < bits; loop++)
                 {
-                    mask |= (uint)0x00000001;
+                    mask |= 1;
                     // Shifting before every OR except the last keeps a full-width count from
                     // pushing the first bit off the top. A count of 32 yields 0xFFFFFFFF.
                     if (loop < bits - 1)
@@ -351,7 +350,7 @@ namespace MidaVia
             {
                 for (int loop = 0; loop < bits; loop++)
                 {
-                    mask |= (ulong)0x00000001;
+                    mask |= 1;
                     if (loop < bits - 1)
                         mask <<= 1;
                 }
@@ -486,9 +485,9 @@ namespace MidaVia
             uint bit;
             Mask(bitNumber, out bit);
             if (subjectState == Off)
-                return resultMask = (uint)(subjectMask & ~bit);
+                return resultMask = subjectMask & ~bit;
             else
-                return resultMask = (uint)(subjectMask | bit);
+                return resultMask = subjectMask | bit;
         }
 
         /// <summary>
@@ -501,9 +500,9 @@ namespace MidaVia
             uint bit;
             Mask(bitNumber, out bit);
             if (subjectState == Off)
-                return (int)(resultMask = (int)(subjectMask & ~bit));
+                return resultMask = (int)(subjectMask & ~bit);
             else
-                return (int)(resultMask = (int)(subjectMask | bit));
+                return resultMask = (int)(subjectMask | bit);
         }
 
         [CLSCompliant(false)]
@@ -512,9 +511,9 @@ namespace MidaVia
             ulong bit;
             Mask(bitNumber, out bit);
             if (subjectState == Off)
-                return resultMask = (ulong)(subjectMask & ~bit);
+                return resultMask = subjectMask & ~bit;
             else
-                return resultMask = (ulong)(subjectMask | bit);
+                return resultMask = subjectMask | bit;
         }
 
         public static byte SetBit(int bitNumber, byte subjectMask, out byte resultMask)
@@ -535,14 +534,14 @@ namespace MidaVia
         {
             uint bit;
             Mask(bitNumber, out bit);
-            return resultMask = (uint)(subjectMask | bit);
+            return resultMask = subjectMask | bit;
         }
         [CLSCompliant(false)]
         public static ulong SetBit(int bitNumber, ulong subjectMask, out ulong resultMask)
         {
             ulong bit;
             Mask(bitNumber, out bit);
-            return resultMask = (ulong)(subjectMask | bit);
+            return resultMask = subjectMask | bit;
         }
 
         [CLSCompliant(false)]
@@ -558,12 +557,12 @@ namespace MidaVia
         [CLSCompliant(false)]
         public static uint SetMask(uint bitsMask, uint subjectMask, out uint resultMask)
         {
-            return resultMask = (uint)(subjectMask | bitsMask);
+            return resultMask = subjectMask | bitsMask;
         }
         [CLSCompliant(false)]
         public static ulong SetMask(ulong bitsMask, ulong subjectMask, out ulong resultMask)
         {
-            return resultMask = (ulong)(subjectMask | bitsMask);
+            return resultMask = subjectMask | bitsMask;
         }
 
         public static byte ClearBit(int bitNumber, byte subjectMask, out byte resultMask)
@@ -584,14 +583,14 @@ namespace MidaVia
         {
             uint bit;
             Mask(bitNumber, out bit);
-            return resultMask = (uint)(subjectMask & ~bit);
+            return resultMask = subjectMask & ~bit;
         }
         [CLSCompliant(false)]
         public static ulong ClearBit(int bitNumber, ulong subjectMask, out ulong resultMask)
         {
             ulong bit;
             Mask(bitNumber, out bit);
-            return resultMask = (ulong)(subjectMask & ~bit);
+            return resultMask = subjectMask & ~bit;
         }
 
         [CLSCompliant(false)]
@@ -607,12 +606,12 @@ namespace MidaVia
         [CLSCompliant(false)]
         public static uint ClearMask(uint bitsMask, uint subjectMask, out uint resultMask)
         {
-            return resultMask = (uint)(subjectMask & ~bitsMask);
+            return resultMask = subjectMask & ~bitsMask;
         }
         [CLSCompliant(false)]
         public static ulong ClearMask(ulong bitsMask, ulong subjectMask, out ulong resultMask)
         {
-            return resultMask = (ulong)(subjectMask & ~bitsMask);
+            return resultMask = subjectMask & ~bitsMask;
         }
 
         [CLSCompliant(false)]
@@ -621,8 +620,8 @@ namespace MidaVia
             // dataArray must hold at least two elements. Element 0 is the low word and element 1
             // the high word of one 64-bit value. position is expected to be 0 to 63, since C#
             // masks larger ulong shift counts.
-            ulong high = (ulong)dataArray[1];
-            ulong low = (ulong)dataArray[0];
+            ulong high = dataArray[1];
+            ulong low = dataArray[0];
             ulong source = low | (high << 32);
             ulong data = source >> position;
             ulong mask;
@@ -643,7 +642,7 @@ namespace MidaVia
         {
             // The shift is done unsigned for the same reason: the field of a negative long comes
             // back non-negative unless it reaches bit 63.
-            ulong data = (ulong)((ulong)source >> position);
+            ulong data = (ulong)source >> position;
             ulong mask;
             MaskRight(length, out mask);
             return (long)(data & mask);
@@ -700,8 +699,8 @@ namespace MidaVia
         {
             // The array is only read. The merged result is returned through dataLow and dataHigh,
             // so callers must store them back themselves.
-            ulong high = (ulong)dataArray[1];
-            ulong low = (ulong)dataArray[0];
+            ulong high = dataArray[1];
+            ulong low = dataArray[0];
             ulong source = low | (high << 32);
             ulong data = bitfield << position;
             ulong mask;
@@ -820,22 +819,22 @@ namespace MidaVia
                 Mask(loop, out m);
                 // Each entry starts with its own single bit. The cycles below clear, set, and
                 // clear it again, so every array should end all zero.
-                mMask[loop] = (byte)m;
+                mMask[loop] = m;
             }
             for (int loop = 0; loop < 16; loop++)
             {
                 Mask(loop, out n);
-                nMask[loop] = (ushort)n;
+                nMask[loop] = n;
             }
             for (int loop = 0; loop < 32; loop++)
             {
                 Mask(loop, out o);
-                oMask[loop] = (uint)o;
+                oMask[loop] = o;
             }
             for (int loop = 0; loop < 64; loop++)
             {
                 Mask(loop, out p);
-                pMask[loop] = (ulong)p;
+                pMask[loop] = p;
             }
 
             for (int loop = 0; loop < 8; loop++)
@@ -960,20 +959,18 @@ namespace MidaVia
         public static long FlatHash64(string input)
         {
             // For odd lengths the second half gets the extra middle character.
-            string x = input.Substring(0, input.Length / 2);
-            string y = input.Substring(input.Length / 2);
+            string firstHalf = input.Substring(0, input.Length / 2);
+            string secondHalf = input.Substring(input.Length / 2);
             // String.GetHashCode is not guaranteed to stay the same between processes or runtimes,
             // so this value should not be persisted. The first half's hash fills the high 32 bits
             // and the second half's the low 32 bits.
-            long skew = ((long)x.GetHashCode() << 32) | (uint)y.GetHashCode();
-            return skew;
+            return ((long)firstHalf.GetHashCode() << 32) | (uint)secondHalf.GetHashCode();
         }
 
         public static long FoldHash64(string input)
         {
             long low = 0x00000000_00000000;
             long high = 0x00000000_00000000;
-            long result;
             // The indexes move toward the middle, so the middle character of an odd-length string
             // is both subtracted from low and added to high.
             for (int left = 0, right = input.Length - 1;
@@ -985,8 +982,7 @@ namespace MidaVia
             }
             // high is not masked, so if its sum is large or low is negative, the two halves
             // overlap in the OR.
-            result = (low << 32) | high;
-            return result;
+            return (low << 32) | high;
         }
     }
 }
