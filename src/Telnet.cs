@@ -131,7 +131,6 @@ namespace MidaVia
             // Do work on Hirschmann OCTOPUS Switch
             //
             StringBuilder response = new StringBuilder();
-            StringBuilder macAddressTable = new StringBuilder();
 
             // Parse and save response
             //
@@ -143,7 +142,7 @@ namespace MidaVia
             // null or a disposed socket; both read as offline below.
             Initialize(switchIpAddress, username, password, timeout);
 
-            string app;
+            string result;
             if (this._telnetSession?.Online == true)
             {
                 // Send command, parse response
@@ -164,17 +163,16 @@ namespace MidaVia
                     // Sent without a newline because the pager reacts to a single key press.
                     _telnetSession.Response(" "); // NO PAGING
                 }
-                macAddressTable.Append(response.ToString());
 
                 _telnetSession.Write("logout");
                 _telnetSession?.Dispose();
 
-                _session.AppendLine(macAddressTable.ToString());
+                _session.AppendLine(response.ToString());
 
                 _session.AppendLine(" ");
                 _session.AppendLine(string.Format("End of MidaVia.NPx.Telnet TEST Session on IP: {0}",switchIpAddress));
 
-                app = "MidaVia.NPx.Telnet connection succeeded.";
+                result = "MidaVia.NPx.Telnet connection succeeded.";
             }
             else
             {
@@ -187,14 +185,14 @@ namespace MidaVia
                 _session.AppendLine(string.Format("--------- End of MidaVia.NPx.Telnet TEST Session on IP: {0}", switchIpAddress));
                 _telnetSession?.Dispose();
 
-                app = "MidaVia.NPx.Telnet connection failed.";
+                result = "MidaVia.NPx.Telnet connection failed.";
             }
 
             switch (telnetMode)
             {
                 case "Run":
                     {
-                        return app;
+                        return result;
                     }
                 case "Debug":
                     {
@@ -222,8 +220,8 @@ namespace MidaVia
             // 1/16   up   up 100f full 0081.1e2c.c9c8   10   Auto   OFF   Yes   No   Enabled  Disabled   Disable    Enabled
 
             StringBuilder response;
-            StringBuilder session = new StringBuilder();
             StringBuilder macTable = new StringBuilder();
+            StringBuilder arpTable = new StringBuilder();
             StringBuilder macReport = new StringBuilder();
 
             try
@@ -255,7 +253,7 @@ namespace MidaVia
                     }
 
                     // Parse ARP table for IP address
-                    macTable.Append(response.ToString());
+                    arpTable.Append(response.ToString());
 
                     // Send command, parse response - split over 8 attempts
                     for (int i = 0; i < 8; i++)
@@ -277,7 +275,7 @@ namespace MidaVia
                             _telnetSession.Response(" "); // NO PAGING
                         }
 
-                        session.Append(response.ToString());
+                        macTable.Append(response.ToString());
 
                         // The eight passes are two seconds apart, which gives about 14 seconds of
                         // extra time to catch devices that the switch learns between passes.
@@ -288,10 +286,10 @@ namespace MidaVia
                     _telnetSession.Write("logout");
                     _telnetSession?.Dispose();
 
-                    _session.AppendLine(macTable.ToString());
+                    _session.AppendLine(arpTable.ToString());
                     _session.AppendLine(" ");
 
-                    _session.AppendLine(session.ToString());
+                    _session.AppendLine(macTable.ToString());
                     _session.AppendLine(" ");
                     _session.AppendLine(string.Format("End of MidaVia.NPx.Telnet GET-MAC-ADDR Session on IP: {0}", switchIpAddress));
 
@@ -306,30 +304,30 @@ namespace MidaVia
                     //      1/7  00:10:5a:c8:96:1c  learned
                     //      1/1  00:10:5a:c9:2f:5a  management learned
 
-                    string mac = session.ToString();
+                    string mac = macTable.ToString();
                     // Used as a capacity hint only; the report is always shorter than the raw
                     // text.
                     macReport = new StringBuilder(mac.Length);
-                    int d = 0;
+                    int position = 0;
                     int port = 0;
                     string macAddress = "";
                     string portAddress = "";
                     string ipAddress = "";
                     bool firstLine = true;
-                    while (d < mac.Length)
+                    while (position < mac.Length)
                     {
                         // Each line is parsed once, starting either at the first character or just
-                        // after a '\n'. d is advanced here, so a "continue" in this branch cannot
-                        // get stuck in a loop.
-                        if (firstLine || mac[d++] == '\n')
+                        // after a '\n'. position is advanced here, so a "continue" in this branch
+                        // cannot get stuck in a loop.
+                        if (firstLine || mac[position++] == '\n')
                         {
                             firstLine = false;
 
                             // Both fields are taken from the same line start, so a line counts
                             // only if it has a field containing ':'. Prompt and header lines
                             // without one are skipped.
-                            macAddress = ASCII.ExtractFieldContaining(':', ' ', mac, d);
-                            portAddress = ASCII.ExtractFieldContaining('/', ' ', mac, d);
+                            macAddress = ASCII.ExtractFieldContaining(':', ' ', mac, position);
+                            portAddress = ASCII.ExtractFieldContaining('/', ' ', mac, position);
 
                             if (macAddress.Length == 0)
                                 continue;
@@ -348,7 +346,7 @@ namespace MidaVia
                             // If the MAC appears in the ARP output, the first dotted field found
                             // from that point on is used as its IP address. Otherwise the network
                             // object is asked to translate it.
-                            if (ASCII.Find(macAddress, macTable.ToString(), 0, true, out macIndex))
+                            if (ASCII.Find(macAddress, arpTable.ToString(), 0, true, out macIndex))
                             {
                                 // 10.1.10.100/16  0050.56a7.0cb9  VLAN10  Gi.1.5          3
 
@@ -359,7 +357,7 @@ namespace MidaVia
                                 // Port:00  a403.883c.97ec  N/A             - Management - no IP address, still belongs to this switch.  IP address is in a different VLAN.
                                 // Switch:  ab57.51300.a7b  N/A             - This is the standalone SWITCH just connected to this port. 
 
-                                ipAddress = ASCII.ExtractFieldContaining('.', ' ', macTable.ToString(), macIndex);
+                                ipAddress = ASCII.ExtractFieldContaining('.', ' ', arpTable.ToString(), macIndex);
                             }
                             else
                             {
@@ -414,8 +412,7 @@ namespace MidaVia
                         // order.
                         linesList.Sort();
 
-                        macReport = new StringBuilder(string.Join("\r\n", linesList.ToArray()));
-                        return macReport.ToString();
+                        return string.Join("\r\n", linesList);
                     }
                 case "Debug":
                     {
@@ -469,7 +466,7 @@ namespace MidaVia
         /// </summary>
         private string Initialize(string switchIpAddress, string username, string password, int timeout)
         {
-            string app = string.Empty;
+            string result = string.Empty;
             try
             {
                 // Port 23 is the standard Telnet port. The TcpClient constructor connects straight
@@ -478,22 +475,22 @@ namespace MidaVia
                 if (_telnetSession.IsConnected == true)
                 {
                     if (_telnetSession.Login(username, password, timeout, _session) == true)
-                        app = string.Format("Telnet.Intialize(): Connected to {0}\r\n\n\n", switchIpAddress);
+                        result = string.Format("Telnet.Intialize(): Connected to {0}\r\n\n\n", switchIpAddress);
                     else
-                        app = string.Format("Telnet.Intialize(): LOGIN failed on {0}\r\n\r\n", switchIpAddress);
+                        result = string.Format("Telnet.Intialize(): LOGIN failed on {0}\r\n\r\n", switchIpAddress);
                 }
                 else
                 {
-                    app = string.Format("Telnet.Intialize(): SOCKET Connection failed on {0}\r\n\r\n", switchIpAddress);
+                    result = string.Format("Telnet.Intialize(): SOCKET Connection failed on {0}\r\n\r\n", switchIpAddress);
                 }
             }
             catch (Exception ex)
             {
-                app = string.Format("Telnet.Intialize(): Exception={0}\r\n\r\n", ex);
+                result = string.Format("Telnet.Intialize(): Exception={0}\r\n\r\n", ex);
             }
             finally
             {
-                _session.Append(app);
+                _session.Append(result);
             }
 
             return _session.ToString();
@@ -745,14 +742,14 @@ namespace MidaVia
             #endregion
 
             #region "Private Methods"
-            void WriteBytes(string bytes)
+            void WriteBytes(string text)
             {
                 if (_tcpSocket.Connected)
                 {
                     // Prepare command: byte 255 (IAC) is doubled to send it as data, and Latin-1 keeps
                     // it one byte
-                    var stream = System.Text.Encoding.Latin1.GetBytes(bytes.Replace("\u00FF", "\u00FF\u00FF"));
-                    _tcpSocket.GetStream().Write(stream, 0, stream.Length);
+                    var data = Encoding.Latin1.GetBytes(text.Replace("\u00FF", "\u00FF\u00FF"));
+                    _tcpSocket.GetStream().Write(data, 0, data.Length);
                 }
             }
             /// <summary>
